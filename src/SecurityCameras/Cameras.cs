@@ -6,7 +6,7 @@ using Il2CppScheduleOne.PlayerScripts;
 using MelonLoader;
 using UnityEngine;
 using ZenroLix;
-using ZenroLix.Placement;
+using static ZenroLix.Placement;
 using PlayerCamera = Il2CppScheduleOne.PlayerScripts.PlayerCamera;
 
 namespace SecurityCameras

@@ -3,6 +3,9 @@ using MelonLoader;
 using UnityEngine;
 using ZenroLix;
 
+[assembly: MelonInfo(typeof(SecurityCameras.SecurityCore), "Security Cameras", "1.0.0", null)]
+[assembly: MelonGame("TVGS", "Schedule I")]
+
 namespace SecurityCameras;
 
 /// <summary>

@@ -3,6 +3,7 @@ using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Equipping;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
+using FortifyApi = FybCommon.FortifyApi;
 
 namespace ZenroLix;
 
