@@ -116,19 +116,15 @@ namespace Il2CppScheduleOne.UI
     // The phone.
     public class GameplayMenu : DevUtilities.Singleton<GameplayMenu>
     {
-        public bool IsOpen { get; private set; }
-
         internal void Open(S1API.PhoneApp.PhoneApp app)
         {
             Close();
-            IsOpen = true;
             Hosts.World.OpenApp = app;
             app.Container.SetActive(true);
         }
 
         public void Close()
         {
-            IsOpen = false;
             Hosts.World.OpenApp?.Container.SetActive(false);
             Hosts.World.OpenApp = null;
         }

@@ -98,7 +98,6 @@ namespace UnityEngine
             var q = MathF.Sqrt(1f + m22 - m00 - m11) * 2f;
             return new Quaternion((f.x + r.z) / q, (f.y + u.z) / q, q / 4f, (r.y - u.x) / q);
         }
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     }
 
     // Row-major; a default value is the identity.

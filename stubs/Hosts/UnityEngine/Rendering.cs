@@ -58,8 +58,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class Shader : Object
@@ -178,7 +177,6 @@ namespace UnityEngine
     {
         public int value { get; set; }
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static implicit operator int(LayerMask m) => m.value;
 
         // Layers 8 and up are free for a game's own use; these are Unity's built-in ones.
         public static string LayerToName(int layer) => layer switch
