@@ -5,7 +5,6 @@ using Il2CppScheduleOne.UI;
 using MelonLoader;
 using UnityEngine;
 using FortifyApi = FybCommon.FortifyApi;
-using static ZenroLix.Placement;
 
 namespace ZenroLix;
 
