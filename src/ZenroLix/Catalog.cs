@@ -52,12 +52,13 @@ internal static class Catalog
         var multiplier = Kit.PriceMultiplier();
         foreach (var spec in Items)
         {
+            var price = spec.Price * multiplier;
             var item = ItemCreator.CreateBuilder()
                 .WithBasicInfo(spec.Id, spec.Name, spec.Description, ItemCategory.Furniture)
                 .WithIcon(Models.FallbackIcon(spec.IconColor))
-                .WithPricing(spec.Price * multiplier, 0.5f)
+                .WithPricing(price, 0.5f)
                 .Build();
-            ShopManager.AddToShops(item, spec.Price * multiplier, Shops);
+            ShopManager.AddToShops(item, price, Shops);
         }
     }
 

@@ -122,7 +122,7 @@ namespace UnityEngine
             go.transform.localScale = transform.localScale;
             foreach (var c in Components)
                 if (!(c is Transform)) go.Attach((Component)c.Copy());
-            foreach (var child in transform.Children.ToList()) child.gameObject.CopyUnder(go.transform, child.name);
+            foreach (var child in transform.Children) child.gameObject.CopyUnder(go.transform, child.name);
             return go;
         }
 

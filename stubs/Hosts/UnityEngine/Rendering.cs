@@ -218,7 +218,7 @@ namespace UnityEngine
             hit = default;
             var dir = direction.normalized;
             float best = maxDistance;
-            foreach (var box in Object.Live.OfType<BoxCollider>().ToList())
+            foreach (var box in Object.Live.OfType<BoxCollider>())
             {
                 if (!box.enabled || !box.gameObject.activeInHierarchy) continue;
                 var toLocal = box.transform.worldToLocalMatrix;
