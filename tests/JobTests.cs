@@ -181,7 +181,10 @@ public sealed class JobTests : GameTest
         Run("load");
         Mount("sc_camera", 0, 3, 0);
         Run("key E", "wait 1.1");
-        Assert.DoesNotContain("ChannelMixer", Gui());
+        // By day the feed gets only the boost: its lift and its exposure.
+        var day = Gui();
+        Assert.Contains("graded LiftGammaGain + ColorAdjustments\n", day);
+        Assert.DoesNotContain("ChannelMixer", day);
         Run("time 19:00", "wait 1.1");
         var night = Gui();
         Assert.Contains("NIGHT VISION", night);

@@ -193,7 +193,9 @@ namespace SecurityCameras
 
         private void Fill()
         {
-            if (_head == null) return;
+            // The fallback screen sets _head too. _pageText is built last, so a failed build leaves it
+            // null or destroyed, and the fallback text stays.
+            if (_head == null || _pageText == null) return;
             var feeds = Feeds.All;
             // Ceiling division. 7 feeds give 2 pages, and 0 feeds still give 1 page.
             int pages = Mathf.Max(1, (feeds.Count + PerPage - 1) / PerPage);

@@ -78,8 +78,8 @@ internal static class NightVision
                 var bp = ScriptableObject.CreateInstance<VolumeProfile>();
                 bp.hideFlags = HideFlags.DontUnloadUnusedAsset;
                 _lgg = bp.Add<UnityEngine.Rendering.Universal.LiftGammaGain>(true);
-                SetBoost(false);
                 _exp = bp.Add<ColorAdjustments>(true);
+                SetBoost(false);
                 // Because it sits on _layer, only cameras whose volume mask includes that bit pick
                 // this volume up.
                 var bgo = new GameObject("SC_FeedBoost") { layer = _layer };

@@ -1,6 +1,7 @@
 // Stand-in for Unity's volume framework and the Universal Render Pipeline's camera data and post
 // effects. The renderer stand-in grades a camera's picture with the effects of every enabled global
-// volume on a layer in that camera's volume mask, while its post-processing is on.
+// volume on a layer in that camera's volume mask, while its post-processing is on; a component counts
+// only while it overrides a parameter.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,16 +9,21 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
 
-    public class VolumeParameter<T>
+    public abstract class VolumeParameter
+    {
+        public bool overrideState { get; set; }
+    }
+
+    public class VolumeParameter<T> : VolumeParameter
     {
         public T value { get; set; }
-        public bool overrideState { get; set; }
         public void Override(T x) { overrideState = true; value = x; }
     }
 
     public class VolumeComponent : ScriptableObject
     {
         public bool active { get; set; } = true;
+        internal bool Overrides => GetType().GetFields().Any(f => f.GetValue(this) is VolumeParameter p && p.overrideState);
     }
 
     public class VolumeProfile : ScriptableObject
@@ -47,7 +53,7 @@ namespace UnityEngine.Rendering
                 .Where(v => v.enabled && v.isGlobal && v.weight > 0f && v.sharedProfile != null && v.gameObject.activeInHierarchy
                     && (data.volumeLayerMask.value & (1 << v.gameObject.layer)) != 0)
                 .OrderBy(v => v.priority)
-                .SelectMany(v => v.sharedProfile.components.Where(c => c.active).Select(c => c.GetType().Name))
+                .SelectMany(v => v.sharedProfile.components.Where(c => c.active && c.Overrides).Select(c => c.GetType().Name))
                 .Distinct().ToList();
         }
     }
