@@ -15,7 +15,7 @@ namespace SecurityCameras
     internal static class Cameras
     {
         private const string UiName = "SecurityCameras_Viewer";
-        private const float CycleSeconds = 6f, MonitorWakeDistance = 35f;
+        internal const float CycleSeconds = 6f, MonitorWakeDistance = 35f;
 
         private static RenderTexture _monitorRT;
         private static RenderTexture MonitorRT

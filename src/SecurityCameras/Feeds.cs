@@ -50,7 +50,7 @@ namespace SecurityCameras
 
         public static void OnCreated(Placed p)
         {
-            if (p?.Spec?.Id != "sc_camera" || p.Go == null) return;
+            if (p?.Spec?.Id != SecurityCore.CameraId || p.Go == null) return;
             // If attaching fails, the placement has no Feed and is never listed as a camera.
             try { p.Feed = Cameras.AttachFeed(p.Go); }
             catch (Exception e) { Kit.Log?.Warning("Camera feed: " + e.Message); }
@@ -78,7 +78,7 @@ namespace SecurityCameras
                 // even if earlier cameras are removed later. A feed's index is its order in
                 // Placement.All.
                 if (p.Feed != null) { n++; if (p.Label == null) p.Label = Name(p.Go.transform.position, n); List.Add(new Feed { Cam = p.Feed, Label = p.Label }); }
-                else if (p.Spec.Id == "sc_monitor" || p.Spec.Id == "sc_bigtv")
+                else if (p.Spec.Id == SecurityCore.MonitorId || p.Spec.Id == SecurityCore.BigTvId)
                 {
                     Screens.Add(p.Go.transform.position);
                     ScreenItems.Add(p);
@@ -119,7 +119,7 @@ namespace SecurityCameras
         /// </summary>
         public static bool UseCamera(Placed p, RaycastHit hit, out string hint)
         {
-            hint = $"{p.Label ?? "Security camera"}    [{Core.ViewKey}] Watch    [{"Hold Right Click"}] Pick up";
+            hint = $"{p.Label ?? "Security camera"}    [{Core.ViewKey}] Watch    [Hold Right Click] Pick up";
             if (FortifyApi.KeyDown(Core.ViewKey)) Cameras.OpenViewer(IndexOf(p), false);
             return true;
         }
@@ -133,7 +133,7 @@ namespace SecurityCameras
             Refresh();
             bool any = List.Count > 0;
             hint = (any ? $"[{Core.ViewKey}] Watch cameras    [F] Screen: {Monitors.Describe(p, List)}    " : "No cameras placed yet    ")
-                   + $"[Hold Right Click] Pick up";
+                   + "[Hold Right Click] Pick up";
             // FeedFor returns -1 when there are no feeds, so the index is raised to 0.
             if (any && FortifyApi.KeyDown(Core.ViewKey)) Cameras.OpenViewer(Mathf.Max(0, Monitors.FeedFor(p, List.Count)), false);
             else if (any && FortifyApi.KeyDown(KeyCode.F)) Monitors.Pick(p, List);
@@ -245,7 +245,7 @@ namespace SecurityCameras
                 // With no cameras, every screen shows no signal, however far away it is.
                 if (feeds.Count == 0) { Set(s.Mat, NoSignalTexture); s.Showing = -1; continue; }
                 var dv = p.Go.transform.position - pos;
-                if (dv.sqrMagnitude > 35f * 35f) continue;
+                if (dv.sqrMagnitude > Cameras.MonitorWakeDistance * Cameras.MonitorWakeDistance) continue;
                 // Within 2 m a screen always counts. Beyond that it is skipped when it lies more
                 // than about 101 degrees off the view direction (dot below -0.2).
                 if (dv.sqrMagnitude > 4f && Vector3.Dot(dv.normalized, fwd) < -0.2f) continue;
