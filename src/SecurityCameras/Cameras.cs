@@ -99,7 +99,7 @@ namespace SecurityCameras
         }
 
         // ---------------------------------------------------------------------
-        // Camera-code app thumbnails: one low-resolution render target per camera.
+        // Cameras app thumbnails: one low-resolution render target per camera.
 
         private static readonly Dictionary<int, RenderTexture> Thumbs = new Dictionary<int, RenderTexture>();
 
@@ -180,7 +180,7 @@ namespace SecurityCameras
                 return;
             }
 
-            // ---- The camera-code app, if that is what is open.
+            // ---- The Cameras app, if that is what is open.
             if (CamerasApp.Showing)
             {
                 // Render one feed per frame, rotating through the rows shown, rather than

@@ -34,7 +34,7 @@ namespace SecurityCameras
         private static int _version = -1;
 
         /// <summary>When the lists are rebuilt again even if nothing was placed or removed.</summary>
-        private static float _at;
+        private static float _nextRefresh;
 
         /// <summary>A render target for one camera's feed.</summary>
         public static RenderTexture FeedTexture(string name)
@@ -63,8 +63,8 @@ namespace SecurityCameras
         private static void Refresh()
         {
             // Rebuilds only if placements changed or the half second is up.
-            if (_version == Placement.Version && Time.unscaledTime < _at) return;
-            _at = Time.unscaledTime + 0.5f;
+            if (_version == Placement.Version && Time.unscaledTime < _nextRefresh) return;
+            _nextRefresh = Time.unscaledTime + 0.5f;
             _version = Placement.Version;
 
             List.Clear();

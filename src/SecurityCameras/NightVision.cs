@@ -9,7 +9,7 @@ namespace SecurityCameras;
 
 /// <summary>
 /// Night vision that works with the game's renderer. A monochrome grade is turned
-/// on for the camera cameras only, through their own volume layer, so the day
+/// on for the feed cameras only, through their own volume layer, so the day
 /// lighting the player sees is left untouched.
 /// </summary>
 internal static class NightVision
@@ -127,7 +127,7 @@ internal static class NightVision
         try
         {
             var d = Data(cam);
-            // Keep the camera cam looking like the player's own camera (same volume
+            // Keep the feed camera looking like the player's own camera (same volume
             // layers), plus its own volume layer for the feed boost and night vision.
             int mask = 1;
             try
@@ -137,7 +137,7 @@ internal static class NightVision
             }
             catch { }
             d.volumeLayerMask = mask | (1 << _layer);
-            // The post effects only apply on the share texture (the viewer and the
+            // The post effects only apply on the shared texture (the viewer and the
             // wall screens) or while night vision is on.
             var shared = Cameras.ViewerTexture;
             d.renderPostProcessing = On || (shared != null && cam.targetTexture == shared);
@@ -148,7 +148,7 @@ internal static class NightVision
     }
 
     /// <summary>
-    /// Keeps the camera cameras wherever they are needed. Other mods may reset
+    /// Keeps the feed cameras set up wherever they are needed. Other mods may reset
     /// cameras when scenes change, which loses this, so this re-applies it once a
     /// second or whenever the number of feeds changes.
     /// </summary>
