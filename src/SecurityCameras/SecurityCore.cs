@@ -114,7 +114,7 @@ public sealed class SecurityCore : MelonMod
     {
         if (!Host.Update()) return;
         try { Feeds.Update(); }
-        catch (Exception ex) { if (Time.frameCount % 600 == 0) LoggerInstance.Warning("Cameras: " + ex.Message); return; }
+        catch (Exception ex) { if (Time.frameCount % 600 == 0) LoggerInstance.Warning("Cameras: " + ex.Message); }
     }
 
     public override void OnGUI()

@@ -468,7 +468,7 @@ internal static class Models
             .name = "Bezel";
         // A quad faces -Z; the 180° turn makes it face away from the wall. The bezel front is at
         // 0.055 + 0.025 = 0.08, so the screen sits 1.5 mm ahead of it.
-        Prim(PrimitiveType.Quad, t, new Vector3(0f, 0.01f, 0.0815f), new Vector3(0.74f, 0.39999998f, 1f), ScreenMaterial, new Vector3(0f, 180f, 0f))
+        Prim(PrimitiveType.Quad, t, new Vector3(0f, 0.01f, 0.0815f), new Vector3(0.74f, 0.4f, 1f), ScreenMaterial, new Vector3(0f, 180f, 0f))
             .name = "Screen";
         Prim(PrimitiveType.Sphere, t, new Vector3(0.36f, -0.22f, 0.081f), Vector3.one * 0.012f, LedRed)
             .name = "PowerLED";
@@ -487,7 +487,7 @@ internal static class Models
         Box(t, new Vector3(0f, 0f, 0.07f), new Vector3(1.9f, 1.1f, 0.05f), BlackPlastic)
             .name = "Bezel";
         // The bezel front is at 0.07 + 0.025 = 0.095, so the screen sits 1.5 mm ahead of it.
-        Prim(PrimitiveType.Quad, t, new Vector3(0f, 0f, 0.0965f), new Vector3(1.85f, 1.0500001f, 1f), ScreenMaterial, new Vector3(0f, 180f, 0f))
+        Prim(PrimitiveType.Quad, t, new Vector3(0f, 0f, 0.0965f), new Vector3(1.85f, 1.05f, 1f), ScreenMaterial, new Vector3(0f, 180f, 0f))
             .name = "Screen";
         Prim(PrimitiveType.Sphere, t, new Vector3(0.9f, -0.538f, 0.096f), Vector3.one * 0.012f, LedRed)
             .name = "PowerLED";

@@ -48,7 +48,7 @@ internal static class PickupHold
             return false;
         }
         // A new target or a gap in calls needs a fresh press.
-        if ((_start < 0f || id != _target) || stale)
+        if (_start < 0f || id != _target || stale)
         {
             _target = id;
             Progress = 0f;
